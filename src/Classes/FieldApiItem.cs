@@ -22,6 +22,8 @@ namespace LandaVel.Classes
 
 		protected IViewContentRetriever ViewContentRetriever;
 
+		protected IPublishedStateAssessor PublishedStateAssessor;
+
 		public string ItemName { get; set; }
 
 		public int FieldCount { get; set; }
@@ -32,17 +34,18 @@ namespace LandaVel.Classes
 
 		private readonly CultureInfo _cultureInfo;
 
-        public FieldApiItem(string language) : this(language, ServiceLocator.Current.GetInstance<IViewContentRetriever>())
+        public FieldApiItem(string language) : this(language, ServiceLocator.Current.GetInstance<IViewContentRetriever>(), ServiceLocator.Current.GetInstance<IPublishedStateAssessor>())
         {
             
         }
 
         public readonly ILogger Log = LogManager.GetLogger();
 
-        public FieldApiItem(string language, IViewContentRetriever viewContentRetriever)
+        public FieldApiItem(string language, IViewContentRetriever viewContentRetriever, IPublishedStateAssessor publishedStateAssessor)
 		{
 			_cultureInfo = new CultureInfo(language);
 			ViewContentRetriever = viewContentRetriever;
+			PublishedStateAssessor = publishedStateAssessor;
 			FieldList = new List<ContentFieldModel>();
 			FieldCount = 0;
 		}

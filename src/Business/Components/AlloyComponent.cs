@@ -2,10 +2,6 @@
  * Registers a CMS dashboard gadget. The base constructor names its client module path, and the
  * title, category and description set how the gadget appears in the gadget list.
  */
-using EPiServer;
-using EPiServer.Framework.Web;
-using EPiServer.Framework.Web.Resources;
-using EPiServer.Shell;
 using EPiServer.Shell.ViewComposition;
 
 namespace LandaVel.Business.Components
