@@ -125,17 +125,17 @@ namespace LandaVel.Controllers
         /// Retrieves media and metadata items in the requested language 
         /// </summary>
         /// <param name="language">Language code for the language we are sending</param>
-        /// <param name="rootItemId">If we do not want to include all media, we can specify a root id for the media tree we want to send</param>
+        /// <param name="rootMediaId">If we do not want to include all media, we can specify a root id for the media tree we want to send</param>
         /// <param name="numLevels">Number of levels of the media that should be included</param>
         /// <returns>200 Success or 500 Error</returns>
         [Route("{language}/media-with-metadata/{mimetypes}/{rootMediaId?}/{numLevels:int?}")]
         [HttpGet]
         [GardatixAuthorize]
-        public IHttpActionResult GetMediaWithMetadata(string language, string mimeTypes, int rootItemId = -1, int numLevels = -1)
+        public IHttpActionResult GetMediaWithMetadata(string language, string mimeTypes, int rootMediaId = -1, int numLevels = -1)
         {
             // Passes straight through with includeMetaData set to true; everything else, including
             // the empty mimeTypes check, happens in GetMediaItems.
-            return GetMediaItems(language, mimeTypes, rootItemId, numLevels, true);
+            return GetMediaItems(language, mimeTypes, rootMediaId, numLevels, true);
         }
 
         /// <summary>
