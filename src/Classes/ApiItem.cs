@@ -216,6 +216,9 @@ namespace LandaVel.Classes
 				currentLevel--;
 			}
 
+			// Media that the mime-type rules exclude come back as null and are left out.
+			apiContent.Children.RemoveAll(child => child == null);
+
 			return apiContent;
 		}
 
