@@ -98,7 +98,7 @@ namespace EPiServer
         public IContent GetContent(ContentReference contentLink)
         {
             return _items.FirstOrDefault(item => item.ContentLink == contentLink)
-                ?? throw new ContentNotFoundException($"Content with id {contentLink} was not found.");
+                ?? throw new ContentNotFoundException($"Content with id {contentLink.ID} was not found.");
         }
 
         /// <summary>The culture is taken and not used: items carry no language branches.</summary>

@@ -21,8 +21,6 @@ namespace EPiServer
         }
 
         public Uri Uri { get; }
-
-        public override string ToString() => Uri.ToString();
     }
 }
 
@@ -47,8 +45,6 @@ namespace EPiServer.Core
         public override bool Equals(object obj) => obj is ContentReference other && other.ID == ID;
 
         public override int GetHashCode() => ID;
-
-        public override string ToString() => ID.ToString(CultureInfo.InvariantCulture);
     }
 
     public interface IContent

@@ -21,7 +21,7 @@ namespace EPiServer.ServiceLocation
         }
 
         /// <summary>Filled by the site's start with the services it hosts.</summary>
-        public static ServiceLocator Current { get; set; } = new ServiceLocator();
+        public static ServiceLocator Current { get; set; }
 
         public T GetInstance<T>() => _services.OfType<T>().First();
     }
@@ -58,8 +58,6 @@ namespace EPiServer.Data
     public class Identity
     {
         public Guid ExternalId { get; } = Guid.NewGuid();
-
-        public override string ToString() => ExternalId.ToString();
     }
 }
 

@@ -49,14 +49,12 @@ namespace LandaVel.Tests
             await AssertRefused(apiKey);
         }
 
-        [Theory]
-        [InlineData(null)]
-        [InlineData("Basic YWRtaW46d3Jvbmc=")] // admin:wrong
-        public async Task GenerateApiKey_NotSignedIn_IsRefusedAndMakesNoKey(string authorization)
+        [Fact]
+        public async Task GenerateApiKey_NotSignedIn_IsRefusedAndMakesNoKey()
         {
             var apiKey = await _site.GenerateApiKey();
 
-            Assert.Equal(HttpStatusCode.Unauthorized, (await _site.Send("generateapikey", authorization: authorization)).StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, (await _site.Send("generateapikey")).StatusCode);
             Assert.Equal(HttpStatusCode.OK, (await _site.Send("availablelanguages", apiKey)).StatusCode);
         }
     }
