@@ -95,10 +95,11 @@ namespace EPiServer
             return data;
         }
 
+        private ContentBase Find(ContentReference contentLink) => _items.FirstOrDefault(item => item.ContentLink == contentLink);
+
         public IContent GetContent(ContentReference contentLink)
         {
-            return _items.FirstOrDefault(item => item.ContentLink == contentLink)
-                ?? throw new ContentNotFoundException($"Content with id {contentLink.ID} was not found.");
+            return Find(contentLink) ?? throw new ContentNotFoundException($"Content with id {contentLink.ID} was not found.");
         }
 
         /// <summary>The culture is taken and not used: items carry no language branches.</summary>
@@ -119,7 +120,7 @@ namespace EPiServer
             var content = (ContentBase)GetContent(contentLink);
             var segments = new List<string>();
 
-            for (var item = content; item != null && item.ContentLink != ContentReference.RootPage; item = _items.FirstOrDefault(parent => parent.ContentLink == item.ParentLink))
+            for (var item = content; item != null && item.ContentLink != ContentReference.RootPage; item = Find(item.ParentLink))
             {
                 segments.Insert(0, item.Name.ToLowerInvariant().Replace(' ', '-'));
             }
