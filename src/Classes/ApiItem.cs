@@ -233,8 +233,7 @@ namespace LandaVel.Classes
 
 		/// <summary>
 		/// Creates a new ApiItem node for the reference and counts it on this instance; unpublished
-		/// content gives null and is not counted. The level is added to the name in brackets, so a
-		/// page named 'About' at level 2 becomes 'About (2)'.
+		/// content gives null and is not counted.
 		/// </summary>
 		public virtual IApiItem GetItem(ContentReference contentReference, int currentLevel)
 		{
@@ -258,7 +257,7 @@ namespace LandaVel.Classes
 			var apiContent = new ApiItem
 			{
 				Id = contentReference.ID,
-				Name = content.Name + $" ({currentLevel})",
+				Name = content.Name,
 				Url = GetItemUrl(contentReference)
 			};
 

@@ -84,22 +84,22 @@ namespace LandaVel.Classes
                 return null;
             }
 
-            // The name carries the level in parentheses, so GetMediaItem gives "Logo (0)". The
-            // default constructor is used, so the new item holds no rules.
+            // The default constructor is used, so the new item holds no rules.
             var item = new MediaApiItem
             {
                 Id = contentReference.ID,
-                Name = $"{content.Name} ({currentLevel})",
+                Name = content.Name,
                 Url = GetItemUrl(contentReference)
             };
 
             if (content is IContentMedia)
             {
                 item.MimeType = ((MediaData) content).MimeType;
-                if (item.MimeType.StartsWith("image") && MetaDataIncluded)
+                if (item.MimeType != null && item.MimeType.StartsWith("image") && MetaDataIncluded)
                 {
                     // The stored binary is decoded as an image only to read its width and height.
-                    using (var image = Image.FromStream(((MediaData) content).BinaryData.OpenRead()))
+                    using (var stream = ((MediaData) content).BinaryData.OpenRead())
+                    using (var image = Image.FromStream(stream))
                     {
                         item.Height = image.Height;
                         item.Width = image.Width;

@@ -93,8 +93,7 @@ namespace LandaVel.Controllers
                 Log.Information($"LandaVelAPI - Get all levels");
             }
 
-            // Level 0 marks the root; each node's level is appended to its name, so the root comes
-            // back as e.g. 'Start (0)'.
+            // Level 0 marks the root.
             var rootItem = apiItem.GetItems(rootItemId, 0);
 
             // null covers a missing id, a failure to load in this culture, a media item and an

@@ -26,7 +26,7 @@ namespace LandaVel.Tests
             var body = await _site.Read("en/content");
 
             var names = Names(body);
-            Assert.Equal(new[] { "Root (0)", "Global Assets (1)", "Images (2)", "Content Assets (1)", "Start (1)", "About Us (2)", "Team (3)", "Careers (4)", "News (2)" }, names);
+            Assert.Equal(new[] { "Root", "Global Assets", "Images", "Content Assets", "Start", "About Us", "Team", "Careers", "News" }, names);
             Assert.Equal(names.Length, (int)body["itemCount"]);
             var careers = Nodes(body["items"]).Single(node => (int)node["id"] == 9);
             Assert.Equal("http://site.test/en/start/about-us/team/careers/", (string)careers["url"]);
@@ -37,12 +37,12 @@ namespace LandaVel.Tests
         {
             var body = await _site.Read("en/content/5/1");
 
-            Assert.Equal(new[] { "Start (0)", "About Us (1)", "News (1)" }, Names(body));
+            Assert.Equal(new[] { "Start", "About Us", "News" }, Names(body));
             Assert.Equal(3, (int)body["itemCount"]);
             var children = body["items"][0]["children"];
             Assert.Empty(children[0]["children"]);
             Assert.Equal(JTokenType.Null, children[1]["children"].Type);
-            Assert.Equal(new[] { "Start (0)" }, Names(await _site.Read("en/content/5/0")));
+            Assert.Equal(new[] { "Start" }, Names(await _site.Read("en/content/5/0")));
         }
 
         [Theory]
@@ -59,10 +59,11 @@ namespace LandaVel.Tests
         {
             var body = await _site.Read("en/media/all");
 
-            Assert.Equal(new[] { "Global Assets (0)", "Content Assets (0)" }, body["items"].Select(item => (string)item["name"]));
-            Assert.Equal(7, (int)body["itemCount"]);
+            Assert.Equal(new[] { "Global Assets", "Content Assets" }, body["items"].Select(item => (string)item["name"]));
+            Assert.Equal(8, (int)body["itemCount"]);
             var nodes = Nodes(body["items"]).ToList();
             Assert.Equal(JTokenType.Null, nodes.Single(node => (int)node["id"] == 11)["mimeType"].Type);
+            Assert.Equal(JTokenType.Null, nodes.Single(node => (int)node["id"] == 16)["mimeType"].Type);
             Assert.Equal("image/png", (string)nodes.Single(node => (int)node["id"] == 15)["mimeType"]);
         }
 
@@ -84,7 +85,7 @@ namespace LandaVel.Tests
         {
             var body = await _site.Read("en/media-with-metadata/%5Eimage/11");
 
-            Assert.Equal(new[] { "Images (0)", "logo.png (1)" }, Names(body));
+            Assert.Equal(new[] { "Images", "logo.png" }, Names(body));
             var logo = body["items"][0]["children"][0];
             Assert.Equal(40, (int)logo["width"]);
             Assert.Equal(30, (int)logo["height"]);
