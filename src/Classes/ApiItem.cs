@@ -79,13 +79,13 @@ namespace LandaVel.Classes
 		/// Taking the five services as arguments lets the walk run without the service locator; the
 		/// parameterless constructor below resolves the same five.
 		/// </summary>
-		public ApiItem(ContentLoader contentLoader, ILanguageBranchRepository languageBranchRepository, UrlResolver urlResolver, IViewContentRetriever viewContentRetriever, IPublishedStateAssessor publishedStateAccessor)
+		public ApiItem(ContentLoader contentLoader, ILanguageBranchRepository languageBranchRepository, UrlResolver urlResolver, IViewContentRetriever viewContentRetriever, IPublishedStateAssessor publishedStateAssessor)
 		{
 			ContentLoader = contentLoader;
 			LanguageBranchRepository = languageBranchRepository;
 			UrlResolver = urlResolver;
 			ViewContentRetriever = viewContentRetriever;
-            PublishedStateAssessor = publishedStateAccessor;
+            PublishedStateAssessor = publishedStateAssessor;
 			TotalItemCount = 0;
 		}
 
@@ -206,7 +206,7 @@ namespace LandaVel.Classes
 
 			foreach (var child in childItems)
 			{
-				if (IsNottTargetedContentType(child)) // If not page and looking for page content, don't send down the chain.
+				if (IsNotTargetedContentType(child)) // If not page and looking for page content, don't send down the chain.
 				{
 					continue;
 				}
@@ -226,7 +226,7 @@ namespace LandaVel.Classes
 		/// True only when walking pages and the item is media; in media mode no child is skipped
 		/// here.
 		/// </summary>
-		private bool IsNottTargetedContentType(IContent content)
+		private bool IsNotTargetedContentType(IContent content)
 		{
 			return CurrentContentItemType == ContentItemType.Content && content is IContentMedia;
 		}

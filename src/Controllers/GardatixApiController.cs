@@ -108,7 +108,7 @@ namespace LandaVel.Controllers
             var response = new ContentItemResponseModel
             {
                 ItemCount = apiItem.TotalItemCount,
-                ReponseDateTime = DateTime.Now,
+                ResponseDateTime = DateTime.Now,
                 Items = new List<Interfaces.IApiItem>
                 {
                     rootItem
@@ -211,7 +211,7 @@ namespace LandaVel.Controllers
             var response = new MediaItemResponseModel
             {
                 ItemCount = apiItem.TotalItemCount,
-                ReponseDateTime = DateTime.Now,
+                ResponseDateTime = DateTime.Now,
                 MetaDataIncluded = includeMetaData,
 				Items = new List<Interfaces.IApiItem>
 				{
@@ -265,7 +265,7 @@ namespace LandaVel.Controllers
 
             var response = new FieldResponseModel
             {
-                ReponseDateTime = DateTime.Now,
+                ResponseDateTime = DateTime.Now,
                 Id = itemId,
                 Name = fieldItem.ItemName,
                 FieldCount = fieldItem.FieldCount,
@@ -310,7 +310,7 @@ namespace LandaVel.Controllers
 			var response = new MediaItemResponseModel
 			{
 				ItemCount = apiItem.TotalItemCount,
-				ReponseDateTime = DateTime.Now,
+				ResponseDateTime = DateTime.Now,
 				MetaDataIncluded = true,
 				Items = new List<Interfaces.IApiItem>
 				{

@@ -12,7 +12,7 @@ namespace LandaVel.Models
     public class ContentItemResponseModel
     {
         [JsonProperty(PropertyName = "responseDateTime")]
-        public DateTime ReponseDateTime { get; set; }
+        public DateTime ResponseDateTime { get; set; }
 
         [JsonProperty(PropertyName = "itemCount")]
         public int ItemCount { get; set; }

@@ -16,7 +16,7 @@ namespace LandaVel.Models
         /// null Name or Fields stops the field response.
         /// </summary>
         [JsonProperty(PropertyName = "responseDateTime", Required = Required.DisallowNull)]
-		public DateTime ReponseDateTime { get; set; }
+		public DateTime ResponseDateTime { get; set; }
 
         [JsonProperty(PropertyName = "fieldCount", Required = Required.DisallowNull)]
         public int FieldCount { get; set; }
@@ -34,7 +34,7 @@ namespace LandaVel.Models
 	public class MediaItemResponseModel
 	{
 		[JsonProperty(PropertyName = "responseDateTime")]
-		public DateTime ReponseDateTime { get; set; }
+		public DateTime ResponseDateTime { get; set; }
 
 		[JsonProperty(PropertyName = "itemCount")]
 		public int ItemCount { get; set; }

@@ -63,16 +63,16 @@ namespace LandaVel.Classes.DataStore
                 return false;
             }
 
-            var isValid = LookupApiKey(apiKey);
+            var storedApiKey = LookupApiKey(apiKey);
 
             // A lookup miss returns null, which never equals the non-blank key, so the miss is
             // logged and refused.
-            if (isValid?.ApiKey != apiKey)
+            if (storedApiKey?.ApiKey != apiKey)
             {
                 Log.Error("(LandaVelAPI) Api key incorrect.  Unauthorized.");
             }
 
-            return isValid?.ApiKey == apiKey;
+            return storedApiKey?.ApiKey == apiKey;
         }
 
         private void DeleteAnyApiKeys()
@@ -102,11 +102,11 @@ namespace LandaVel.Classes.DataStore
                                "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
             // The bytes are read as a little-endian signed integer, so the value may be negative.
             // Math.Abs on each remainder keeps the index within 0 to 61.
-            var base32 = new BigInteger(toConvert);
+            var value = new BigInteger(toConvert);
             var sb = new StringBuilder();
-            while (base32 != 0)
+            while (value != 0)
             {
-                base32 = BigInteger.DivRem(base32, map.Length, out BigInteger remainder);
+                value = BigInteger.DivRem(value, map.Length, out BigInteger remainder);
                 // Digits are prepended, so the most significant comes first. A value of 62 divides
                 // to 1 remainder 0 and gives "10", while 61 maps to 'Z'.
                 sb.Insert(0, map[Math.Abs((int)remainder)]);
