@@ -177,8 +177,7 @@ namespace LandaVel.Classes
 			var childItems = ContentLoader.GetChildren<IContent>(contentReference, CurrentCulture).ToList();
 			// FilterPublished drops unpublished children from the list, so the later checks only
 			// see published items.
-			var _publishedPagesFilter = new FilterPublished();
-			_publishedPagesFilter.Filter(childItems);
+			new FilterPublished().Filter(childItems);
 
 			// Depth cut-off: with MaxNumLevel 2, nodes at levels 0 and 1 recurse and a node at
 			// level 2 stops here (2 > 1). An empty Children list then tells clients more items

@@ -72,7 +72,7 @@ namespace LandaVel.Classes
         public override IApiItem GetItem(ContentReference contentReference, int currentLevel)
         {
             var content = ViewContentRetriever.GetContent(contentReference, CurrentCulture);
-            var isPublished = PublishedStateAssessor.IsPublished(content,EPiServer.Core.PagePublishedStatus.Published);
+            var isPublished = PublishedStateAssessor.IsPublished(content, PagePublishedStatus.Published);
 
             if (!isPublished)
             {
